@@ -7,11 +7,7 @@ using System.Drawing;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.WebPartPages.Communication;
-using Microsoft.SharePoint.Administration;
 
 namespace SimpleChartWebpart
 {
