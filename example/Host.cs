@@ -19,10 +19,9 @@ namespace SimpleChartHost
 {
     public static class Host
     {
-        public static int Main(string[] args)
+        public static void Main(string[] args)
         {
             Console.Write(Run(args));
-            return 0;
         }
 
         /// <summary>
@@ -65,7 +64,7 @@ namespace SimpleChartHost
             HttpContext context = new HttpContext(new HostRequest(query, form, output));
             HttpContext.Current = context;
             FilterProvider filter = new FilterProvider();
-            ((IHttpHandler)new HostPage(part, filter, field)).ProcessRequest(context);
+            new HostPage(part, filter, field).ProcessRequest(context);
             context.Response.Flush();
 
             object editorParts = part.GetType().GetMethod("CreateEditorParts").Invoke(part, null);
