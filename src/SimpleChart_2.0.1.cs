@@ -364,8 +364,8 @@ namespace SimpleChartWebpart
             // The counter is static, so it is shared by every instance in the application domain
             // and is never reset. The modulo keeps the id at one to three digits, but two parts
             // can end up with the same id after 1000 increments.
-            AEChartInstanceCounter++;
-            this.filterID = "AEChartFilter" + (AEChartInstanceCounter % 1000);
+            int instanceNumber = System.Threading.Interlocked.Increment(ref AEChartInstanceCounter);
+            this.filterID = "AEChartFilter" + (instanceNumber % 1000);
 
             bool labelCompare = false;
             string cssClass = "";
@@ -822,7 +822,7 @@ namespace SimpleChartWebpart
         /// <summary>
         /// Encodes a comma-separated series of numbers as a string of two characters per value,
         /// drawn from EXTENDED_MAP. maxVal is the divisor for every value, so 0 gives infinite or
-        /// NaN results, and NaN falls through to the last branch.
+        /// NaN results, and NaN is written as "__" like a negative value.
         /// </summary>
         protected string extendedEncode(string ValSerieStr, double maxVal)
         {
@@ -850,7 +850,7 @@ namespace SimpleChartWebpart
                 {
                     ret += "..";
                 }
-                else if (scaledVal < 0)
+                else if (scaledVal < 0 || double.IsNaN(scaledVal))
                 {
                     ret += "__";
                 }

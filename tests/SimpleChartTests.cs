@@ -140,6 +140,7 @@ namespace SimpleChartWebpart.Tests
         public void ExtendedEncodeMarksValuesOutOfRange()
         {
             Assert.Equal("..__", new Encoder().Encode("100,-1", 100));
+            Assert.Equal("____", new Encoder().Encode("0,0", 0));
         }
 
         private class Encoder : SimpleChart
