@@ -388,78 +388,78 @@ namespace SimpleChartWebpart
             foreach (string s in options)
             {
                 string option = s;
-                string optionopt = "";
+                string optionValue = "";
 
-                int isoptionequals = option.IndexOf("=");
+                int equalsPos = option.IndexOf("=");
 
-                if (isoptionequals > 0)
+                if (equalsPos > 0)
                 {
-                    optionopt = option.Substring(isoptionequals + 1);
-                    option = option.Substring(0, isoptionequals);
+                    optionValue = option.Substring(equalsPos + 1);
+                    option = option.Substring(0, equalsPos);
                 }
                 switch (option.ToLower())
                 {
                     case "ytickstep": // size of tick steps on y-axis
-                        yTickStep = optionopt;
+                        yTickStep = optionValue;
                         break;
                     case "labels": // suppres labels on chart, e.g. for pie charts
-                        suppressLabels = optionopt;
+                        suppressLabels = optionValue;
                         break;
                     case "labelskip":
                         // int.Parse throws on a missing or non-numeric value, so a malformed
                         // labelskip, cache or cascadedfilters option makes CreateChildControls
                         // fail.
-                        this.labelSkip = int.Parse(optionopt);
+                        this.labelSkip = int.Parse(optionValue);
                         break;
                     case "cache":
-                        this.cacheDuration = int.Parse(optionopt);
+                        this.cacheDuration = int.Parse(optionValue);
                         break;
                     case "cascadedfilters":
-                        this.cascadedFilters = int.Parse(optionopt);
+                        this.cascadedFilters = int.Parse(optionValue);
                         break;
                     case "subtype":
-                        subType = optionopt;
+                        subType = optionValue;
                         break;
                     case "labelcompare":
                         // The flag is set only by "labelcompare=0". When set, the comparison sign
                         // is left off the filter labels.
-                        labelCompare = optionopt == "0";
+                        labelCompare = optionValue == "0";
                         break;
                     case "labelformat":
-                        labelFormat = optionopt;
+                        labelFormat = optionValue;
                         break;
                     case "header":
-                        header = optionopt;
+                        header = optionValue;
                         break;
                     case "wpclass":
-                        cssClass = optionopt;
+                        cssClass = optionValue;
                         break;
                     case "caml": // optional caml definition for filter items
-                        customCaml = optionopt;
+                        customCaml = optionValue;
                         break;
                     case "numberformat":
-                        this.numberFormat = optionopt;
+                        this.numberFormat = optionValue;
                         break;
                     case "percentformat":
-                        this.percentFormat = optionopt;
+                        this.percentFormat = optionValue;
                         break;
                     case "trace":
                         // Trace is switched on only here, so any trace checks that run before this
                         // option is read stay off. Lines that append to dmp without a check are
                         // always collected.
-                        this.trace = optionopt == "1";
+                        this.trace = optionValue == "1";
                         break;
                     case "ssl":
-                        this.https = optionopt == "1";
+                        this.https = optionValue == "1";
                         break;
                     case "provider":
-                        this.chartURL = optionopt;
+                        this.chartURL = optionValue;
                         break;
                     case "css":
-                        this.cssStyle = optionopt;
+                        this.cssStyle = optionValue;
                         break;
                 }
-                dmp += "<li>Option " + option + "=" + optionopt;
+                dmp += "<li>Option " + option + "=" + optionValue;
             }
 
             // Any "goo" query parameter, whatever its value, sends chart requests to the Google
