@@ -536,7 +536,7 @@ namespace SimpleChartWebpart
                     string s = sFilter[x];
 
                     int flen = 0;
-                    string fcaml = "";
+                    string preset = "";
                     bool infront = false;       // filter on new line
 
                     if (s.Contains(":"))
@@ -564,24 +564,24 @@ namespace SimpleChartWebpart
                     {
                         int pos = s.IndexOf("=");
 
-                        fcaml = s.Substring(pos + 1);
+                        preset = s.Substring(pos + 1);
                         s = s.Substring(0, pos);
 
-                        if (fcaml.Contains("{year}"))
+                        if (preset.Contains("{year}"))
                         {
-                            fcaml = fcaml.Replace("{year}", DateTime.Today.Year.ToString());
+                            preset = preset.Replace("{year}", DateTime.Today.Year.ToString());
                         }
-                        if (fcaml.Contains("{month}"))
+                        if (preset.Contains("{month}"))
                         {
-                            fcaml = fcaml.Replace("{month}", DateTime.Today.Month.ToString());
+                            preset = preset.Replace("{month}", DateTime.Today.Month.ToString());
                         }
-                        if (fcaml.Contains("{monthname}"))
+                        if (preset.Contains("{monthname}"))
                         {
-                            fcaml = fcaml.Replace("{monthname}", DateTime.Today.ToString("MMMM", System.Globalization.CultureInfo.CurrentCulture));
+                            preset = preset.Replace("{monthname}", DateTime.Today.ToString("MMMM", System.Globalization.CultureInfo.CurrentCulture));
                         }
-                        if (fcaml.Contains("{day}"))
+                        if (preset.Contains("{day}"))
                         {
-                            fcaml = fcaml.Replace("{day}", DateTime.Today.Day.ToString());
+                            preset = preset.Replace("{day}", DateTime.Today.Day.ToString());
                         }
                     }
 
@@ -646,7 +646,7 @@ namespace SimpleChartWebpart
                     }
 
                     sFilter[x] = s;
-                    sPreset[x] = fcaml;
+                    sPreset[x] = preset;
 
                     System.Web.UI.WebControls.Label lbl = new System.Web.UI.WebControls.Label();
 
@@ -724,12 +724,12 @@ namespace SimpleChartWebpart
                         // A preset is applied only on the first request, so it does not overwrite
                         // what the user selected on postback. At this point the drop-down has no
                         // items.
-                        if (fcaml != "" && !this.Page.IsPostBack)
+                        if (preset != "" && !this.Page.IsPostBack)
                         {
-                            combo[x].SelectedValue = fcaml;
+                            combo[x].SelectedValue = preset;
                             if (this.trace)
                             {
-                                dmp += "<li>Filter Preset=" + fcaml;
+                                dmp += "<li>Filter Preset=" + preset;
                             }
                         }
 
@@ -747,9 +747,9 @@ namespace SimpleChartWebpart
                         {
                             tbox[x].Columns = flen;
                         }
-                        if (fcaml != "" && !this.Page.IsPostBack)
+                        if (preset != "" && !this.Page.IsPostBack)
                         {
-                            tbox[x].Text = fcaml;
+                            tbox[x].Text = preset;
                         }
                         this.Controls.Add(tbox[x]);
 
