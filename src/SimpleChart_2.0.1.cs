@@ -317,10 +317,9 @@ namespace SimpleChartWebpart
             {
                 List<ConsumerParameter> capabilities = new List<ConsumerParameter>();
                 // Get list of available parameters including different connections
-                string lst = this._SearchFilter;
                 // Only filter entries starting with "$" are offered to the provider, under the
                 // name that follows the "$".
-                string[] filters = lst.Split(';');
+                string[] filters = this._SearchFilter.Split(';');
                 for (int x = 0; x < filters.Length; x++)
                 {
                     if (filters[x].StartsWith("$"))
