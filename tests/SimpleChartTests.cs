@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SimpleChartWebpart.Tests
 {
-    /* each job through the example's host, as SharePoint would join it, then the rules they rest on */
+    /* each feature through the example's host, as SharePoint would join it, then the rules they rest on */
     public class SimpleChartTests
     {
         [Fact]
@@ -75,7 +75,7 @@ namespace SimpleChartWebpart.Tests
             Assert.Equal("gAAA", new Encoder().Encode("50,0", 100));
         }
 
-        /* the rules the jobs rest on */
+        /* the rules the features rest on */
 
         [Fact]
         public void FilterEntryMarkers()
